@@ -1,4 +1,4 @@
-using static OMSIScriptConsole.ScriptParser;
+using static ScriptParser;
 
 namespace OMSIScriptConsole;
 
