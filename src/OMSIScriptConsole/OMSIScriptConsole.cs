@@ -44,10 +44,9 @@ public static class OMSIScriptConsole
 				LoadScript(lines[0][5..]);
 				Console.WriteLine("Script loaded.");
 			}
-			else if (lines[0].StartsWith("runMore"))
+			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("runMore "))
 			{
-				// Skips "runMore " (8 chars); a bare "runMore" throws here because the slice start
-				// exceeds the length.
+				// Skips "runMore " (8 chars).
 				string filePath = lines[0][8..^0].Replace("\"", "");
 				if (File.Exists(filePath))
 				{
@@ -121,29 +120,22 @@ public static class OMSIScriptConsole
 								OMSIScript r = Parse(lst.ToArray());
 								_console.init = r.init;
 								_console.frame = r.frame;
-								// Triggers from the parsed script are not copied into _console
-								// here.
 								_console.macros = r.macros;
+								_console.triggers = r.triggers;
 							}
 						}
 						else if (files[i] == "[constfile]")
 						{
 							if (!string.IsNullOrEmpty(files[i + 1]))
 							{
-								// This instance is never used; constants are merged straight into
-								// _console.constants.
-								Constants c = new();
 								i += 2;
 								for (int j = 0; j < int.Parse(files[i - 1]); j++)
 								{
 									string constPath = Path.Combine(Path.GetDirectoryName(filePath), files[i + j]);
+									// Each file gives its constants and curves, as loadConstFile
+									// loads them.
 									if (File.Exists(constPath))
-									{
-										foreach (var v in ConstantsParser.ParseConstants(constPath).constants)
-										{
-											_console.constants.Set(v.Key, v.Value);
-										}
-									}
+										AddNewConstants(constPath);
 								}
 							}
 						}
@@ -269,9 +261,8 @@ public static class OMSIScriptConsole
 			lines.Clear();
 			lines.Add(Console.ReadLine());
 
-			// ReadLine returns null at end of input; this keeps the string checks below from
-			// throwing.
-			if (string.IsNullOrEmpty(lines[0])) lines[0] = string.Empty;
+			// ReadLine returns null at end of input, which ends the console as "exit" does.
+			lines[0] ??= "exit";
 
 			if (lines[0].Contains("{if}"))
 			{
@@ -356,9 +347,6 @@ public static class OMSIScriptConsole
 						  $"\t'runTrigger'\t\t\t\t\tRuns a previously created trigger.");
 	}
 
-	/// <summary>
-	/// Triggers are not cleared here, only macros.
-	/// </summary>
 	private static void ClearAll()
 	{
 		_console.floatStack.Clear();
@@ -372,33 +360,27 @@ public static class OMSIScriptConsole
 		_console.init.Clear();
 		_console.frame.Clear();
 		_console.macros.Clear();
+		_console.triggers.Clear();
 
 		SetHeading("All stacks, variables, constants, macros and triggers cleared.");
 	}
 
 	private static void LoadScript(string line)
 	{
+		// " \cla" is stripped so the files beside the script are found from its path alone.
+		bool clearAll = line.EndsWith("\\cla");
+		line = line.Replace(" \\cla", "");
 		// Constants and functions come from "<script>_constfile.txt" beside the script, e.g.
 		// "bus.osc" gives "bus_constfile.txt".
 		Constants? newConstants = ConstantsParser.ParseConstants(line.Replace("\"", "").Replace(".osc", "_constfile.txt"));
 		LinearFunction? linearFunctions = ConstantsParser.ParseFunctions(line.Replace("\"", "").Replace(".osc", "_constfile.txt"));
 
-		// With "\cla", ClearAll runs before the new state is applied, and the new constants
-		// replace the old set instead of merging.
-		if (line.EndsWith("\\cla"))
-		{
-			ClearAll();
-			// Functions and variable lists are not loaded on this path.
-			if (newConstants is not null) _console.constants = newConstants;
-		}
-		else
-		{
-			AddNewConstants(newConstants, linearFunctions);
-			AddNewFloatVariables(line.Replace("\"", "").Replace(".osc", "_varlist.txt"));
-			AddNewStringVariables(line.Replace("\"", "").Replace(".osc", "_stringvarlist.txt"));
-		}
-		// " \cla" is stripped so the parser gets only the script path.
-		OMSIScript? newlyParsedOmsiScript = Parse(line.Replace("\"", "").Replace(" \\cla", ""));
+		// With "\cla", ClearAll runs before the new state is loaded.
+		if (clearAll) ClearAll();
+		AddNewConstants(newConstants, linearFunctions);
+		AddNewFloatVariables(line.Replace("\"", "").Replace(".osc", "_varlist.txt"));
+		AddNewStringVariables(line.Replace("\"", "").Replace(".osc", "_stringvarlist.txt"));
+		OMSIScript? newlyParsedOmsiScript = Parse(line.Replace("\"", ""));
 
 		if (newlyParsedOmsiScript is not null)
 		{
@@ -406,7 +388,7 @@ public static class OMSIScriptConsole
 			_console.frame = newlyParsedOmsiScript.frame;
 			// With "\cla" macros and triggers are replaced wholesale; otherwise merged by name,
 			// new bodies overwriting old ones.
-			if (line.EndsWith("\\cla"))
+			if (clearAll)
 			{
 				_console.macros = newlyParsedOmsiScript.macros;
 				_console.triggers = newlyParsedOmsiScript.triggers;

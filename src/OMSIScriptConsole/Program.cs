@@ -15,9 +15,7 @@ internal static class Program
 				return;
 			}
 		// Otherwise all arguments are joined with spaces into one console command.
-		string line = null;
-		foreach (var v in args)
-			line += $"{v} ";
+		string line = string.Join(" ", args);
 
 		if (!string.IsNullOrEmpty(line))
 			Run(line);
