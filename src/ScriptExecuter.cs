@@ -203,9 +203,9 @@ public class ScriptExecuter
                     }
                     continue;
                 case "&&":
-                    // Both operands are popped on every path; the C# short-circuit only skips the
-                    // second pop when the first is zero.
-                    if (floatStack.Pop(1) == 0f || floatStack.Pop() == 0f)
+                    // Both operands are popped on every path; the non-short-circuit | and & always
+                    // run the second pop.
+                    if (floatStack.Pop(1) == 0f | floatStack.Pop() == 0f)
                     {
                         floatStack.Push(0f);
                     }
@@ -215,7 +215,7 @@ public class ScriptExecuter
                     }
                     continue;
                 case "||":
-                    if (floatStack.Pop(1) == 0f && floatStack.Pop() == 0f)
+                    if (floatStack.Pop(1) == 0f & floatStack.Pop() == 0f)
                     {
                         floatStack.Push(0f);
                     }
@@ -236,13 +236,13 @@ public class ScriptExecuter
                     continue;
                 case "$>":
                     {
-                        // The top is removed, and the element below stays on the stack until the
-                        // later Pop(1) in the comparison.
+                        // The top is removed, and the element below moves to the top until the
+                        // later Pop() in the comparison.
                         List<string> sorted = new List<string> { stringStack.Peek(1), stringStack.Pop() };
                         sorted.Sort();
                         // True when the left string sorts first in default culture ordering, so
                         // equal strings also give 1 here.
-                        if (sorted[0] == stringStack.Pop(1))
+                        if (sorted[0] == stringStack.Pop())
                         {
                             floatStack.Push(1f);
                         }
@@ -256,7 +256,7 @@ public class ScriptExecuter
                     {
                         List<string> sorted = new List<string> { stringStack.Peek(1), stringStack.Pop() };
                         sorted.Sort();
-                        if (sorted[0] != stringStack.Pop(1))
+                        if (sorted[0] != stringStack.Pop())
                         {
                             floatStack.Push(1f);
                         }
@@ -268,10 +268,10 @@ public class ScriptExecuter
                     }
                 case "$>=":
                     {
-                        // Pop then Pop(1) takes the top as right and the one below as left,
-                        // matching the order of the arithmetic operators.
+                        // Two pops take the top as right and the one below as left, matching the
+                        // order of the arithmetic operators.
                         string right = stringStack.Pop();
-                        string left = stringStack.Pop(1);
+                        string left = stringStack.Pop();
                         List<string> sorted = new List<string> { left, right };
                         sorted.Sort();
                         if (sorted[0] == left || right == left)
@@ -287,7 +287,7 @@ public class ScriptExecuter
                 case "$<=":
                     {
                         string right = stringStack.Pop();
-                        string left = stringStack.Pop(1);
+                        string left = stringStack.Pop();
                         List<string> sorted = new List<string> { left, right };
                         sorted.Sort();
                         if (sorted[0] != left || right == left)
@@ -432,9 +432,9 @@ public class ScriptExecuter
                     stringStack.Push(stringStack.Pop().PadLeft((int)floatStack.Peek()));
                     continue;
                 case "$SetLengthC":
-                    // Pads left and right to half the length each; the total can be shorter than
-                    // requested because PadRight counts the already padded string.
-                    stringStack.Push(stringStack.Pop().PadLeft((int)floatStack.Peek() / 2).PadRight((int)floatStack.Peek() / 2));
+                    // Peek and Pop hit the same top string; padding left by half of what is missing
+                    // and then right to the full length centres it.
+                    stringStack.Push(stringStack.Peek().PadLeft(((int)floatStack.Peek() + stringStack.Pop().Length) / 2).PadRight((int)floatStack.Peek()));
                     continue;
                 case "$SetLengthL":
                     stringStack.Push(stringStack.Pop().PadRight((int)floatStack.Peek()));
@@ -470,7 +470,7 @@ public class ScriptExecuter
             }
             if (new Regex("^[s]{1}[0-7]{1}$").IsMatch(command))
             {
-                registryStack.Push(int.Parse(command[1].ToString()), floatStack.Peek());
+                registryStack.stack[int.Parse(command[1].ToString())] = floatStack.Peek();
                 continue;
             }
             if (new Regex("^[(]{1}[L]{1}[.]{1}[L]{1}[.]{1}.+[)]{1}$").IsMatch(command))

@@ -94,7 +94,8 @@ public static class ScriptParser
                         currentLine = string.Empty;
                         ignoreInside = false;
                     }
-                    else if (validOperators.Contains(character) && !ignoreInside)
+                    // A "$" pending before "<" or ">" keeps them in one token, e.g. "$>=".
+                    else if (validOperators.Contains(character) && !ignoreInside && currentLine != "$")
                     {
                         if (!string.IsNullOrEmpty(currentLine))
                         {

@@ -104,4 +104,47 @@ public class ScriptRuleTests
 		Assert.Equal(string.Empty, script.stringStack.Pop());
 		Assert.Equal(0f, new FloatStack().Pop());
 	}
+
+	[Fact]
+	public void ParserKeepsStringComparisonsAsOneToken()
+	{
+		OMSIScript script = ScriptParser.Parse(["$> $< $>= $<= < > <= >= $= $+ $msg"]);
+
+		Assert.Equal(["$>", "$<", "$>=", "$<=", "<", ">", "<=", ">=", "$=", "$+", "$msg"], script.init);
+	}
+
+	[Fact]
+	public void StringComparisonsCompareTheTwoTopStringsAndRemoveBoth()
+	{
+		OMSIScript script = Execute("\"z\" \"a\" \"b\" $> \"a\" \"b\" $< \"a\" \"b\" $>= \"b\" \"a\" $<=");
+
+		Assert.Equal([1f, 1f, 0f, 1f, 0f], script.floatStack.stack[..5]);
+		Assert.Equal(["z", ""], script.stringStack.stack[..2]);
+	}
+
+	[Fact]
+	public void LogicalOperatorsPopBothOperands()
+	{
+		OMSIScript script = Execute("0 1 && 1 1 ||");
+
+		Assert.Equal([1f, 0f, 0f], script.floatStack.stack[..3]);
+	}
+
+	[Fact]
+	public void RegisterStoreKeepsTheOtherRegisters()
+	{
+		OMSIScript script = Execute("1 s0 2 s1 3 s0 l1 l0");
+
+		Assert.Equal([3f, 2f, 0f], script.registryStack.stack[..3]);
+		Assert.Equal([3f, 2f, 3f], script.floatStack.stack[..3]);
+	}
+
+	[Fact]
+	public void SetLengthCentresTheStringAndKeepsTheLength()
+	{
+		OMSIScript script = Execute("10 \"abc\" $SetLengthC 6 \"ab\" $SetLengthL 6 \"ab\" $SetLengthR");
+
+		Assert.Equal(["    ab", "ab    ", "   abc    "], script.stringStack.stack[..3]);
+		Assert.Equal([6f, 6f, 10f], script.floatStack.stack[..3]);
+	}
 }
