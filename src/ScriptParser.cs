@@ -94,7 +94,7 @@ public static class ScriptParser
                         currentLine = string.Empty;
                         ignoreInside = false;
                     }
-                    // A "$" pending before "<" or ">" keeps them in one token, e.g. "$>=".
+                    // An operator right after a lone "$" joins it, so "$>=" stays one token.
                     else if (validOperators.Contains(character) && !ignoreInside && currentLine != "$")
                     {
                         if (!string.IsNullOrEmpty(currentLine))
