@@ -370,14 +370,11 @@ public static class OMSIScriptConsole
 		// " \cla" is stripped so the files beside the script are found from its path alone.
 		bool clearAll = line.EndsWith("\\cla");
 		line = line.Replace(" \\cla", "");
-		// Constants and functions come from "<script>_constfile.txt" beside the script, e.g.
-		// "bus.osc" gives "bus_constfile.txt".
-		Constants? newConstants = ConstantsParser.ParseConstants(line.Replace("\"", "").Replace(".osc", "_constfile.txt"));
-		LinearFunction? linearFunctions = ConstantsParser.ParseFunctions(line.Replace("\"", "").Replace(".osc", "_constfile.txt"));
-
 		// With "\cla", ClearAll runs before the new state is loaded.
 		if (clearAll) ClearAll();
-		AddNewConstants(newConstants, linearFunctions);
+		// Constants and functions come from "<script>_constfile.txt" beside the script, e.g.
+		// "bus.osc" gives "bus_constfile.txt".
+		AddNewConstants(line.Replace("\"", "").Replace(".osc", "_constfile.txt"));
 		AddNewFloatVariables(line.Replace("\"", "").Replace(".osc", "_varlist.txt"));
 		AddNewStringVariables(line.Replace("\"", "").Replace(".osc", "_stringvarlist.txt"));
 		OMSIScript? newlyParsedOmsiScript = Parse(line.Replace("\"", ""));
