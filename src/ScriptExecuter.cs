@@ -240,9 +240,9 @@ public class ScriptExecuter
                         // later Pop() in the comparison.
                         List<string> sorted = new List<string> { stringStack.Peek(1), stringStack.Pop() };
                         sorted.Sort();
-                        // True when the left string sorts first in default culture ordering, so
+                        // True when the left string sorts last in default culture ordering, so
                         // equal strings also give 1 here.
-                        if (sorted[0] == stringStack.Pop())
+                        if (sorted[1] == stringStack.Pop())
                         {
                             floatStack.Push(1f);
                         }
@@ -256,7 +256,7 @@ public class ScriptExecuter
                     {
                         List<string> sorted = new List<string> { stringStack.Peek(1), stringStack.Pop() };
                         sorted.Sort();
-                        if (sorted[0] != stringStack.Pop())
+                        if (sorted[1] != stringStack.Pop())
                         {
                             floatStack.Push(1f);
                         }
@@ -274,7 +274,7 @@ public class ScriptExecuter
                         string left = stringStack.Pop();
                         List<string> sorted = new List<string> { left, right };
                         sorted.Sort();
-                        if (sorted[0] == left || right == left)
+                        if (sorted[1] == left || right == left)
                         {
                             floatStack.Push(1f);
                         }
@@ -290,7 +290,7 @@ public class ScriptExecuter
                         string left = stringStack.Pop();
                         List<string> sorted = new List<string> { left, right };
                         sorted.Sort();
-                        if (sorted[0] != left || right == left)
+                        if (sorted[1] != left || right == left)
                         {
                             floatStack.Push(1f);
                         }

@@ -116,9 +116,9 @@ public class ScriptRuleTests
 	[Fact]
 	public void StringComparisonsCompareTheTwoTopStringsAndRemoveBoth()
 	{
-		OMSIScript script = Execute("\"z\" \"a\" \"b\" $> \"a\" \"b\" $< \"a\" \"b\" $>= \"b\" \"a\" $<=");
+		OMSIScript script = Execute("\"z\" \"b\" \"a\" $> \"a\" \"b\" $< \"b\" \"a\" $>= \"b\" \"a\" $<=");
 
-		Assert.Equal([1f, 1f, 0f, 1f, 0f], script.floatStack.stack[..5]);
+		Assert.Equal([0f, 1f, 1f, 1f, 0f], script.floatStack.stack[..5]);
 		Assert.Equal(["z", ""], script.stringStack.stack[..2]);
 	}
 
