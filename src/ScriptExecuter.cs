@@ -50,8 +50,9 @@ public class ScriptExecuter
                     continue;
                 case "{if}":
                     // Any nonzero value counts as true, matching the 1/0 results of the comparison
-                    // operators.
-                    if (floatStack.Pop() == 0f)
+                    // operators; inside a skipped branch no condition was computed, so nothing is
+                    // popped.
+                    if (ifResultStack.Contains(false) || floatStack.Pop() == 0f)
                     {
                         ifResultStack.Add(item: false);
                     }

@@ -39,9 +39,9 @@ public class ScriptRuleTests
 	[Fact]
 	public void FalseConditionSilencesNestedBranchesAndElseFlipsIt()
 	{
-		OMSIScript script = Execute("0 {if} 1 {if} 5 {endif} {else} 1 {if} 6 {else} 7 {endif} {endif} 8");
+		OMSIScript script = Execute("9 0 {if} 1 {if} 5 {endif} {else} 1 {if} 6 {else} 7 {endif} {endif} 8");
 
-		Assert.Equal([8f, 6f, 0f], script.floatStack.stack[..3]);
+		Assert.Equal([8f, 6f, 9f, 0f], script.floatStack.stack[..4]);
 	}
 
 	[Fact]
