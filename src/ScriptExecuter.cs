@@ -517,9 +517,9 @@ public class ScriptExecuter
             {
                 if (macros.ContainsKey(command.Substring(5, command.Length - 6)))
                 {
-                    // A fresh executer runs the macro with entry point none but shares all stacks;
-                    // a macro calling itself recurses without limit.
-                    new ScriptExecuter().Execute(macros[command.Substring(5, command.Length - 6)], macros, triggers, ref floatStack, ref registryStack, ref stringStack, ref floatVariables, ref stringVariables, ref constants, ref linearFunctions, consoleMode);
+                    // A fresh executer runs the macro with the caller's entry point and shares all
+                    // stacks; a macro calling itself recurses without limit.
+                    new ScriptExecuter { entryPoint = entryPoint }.Execute(macros[command.Substring(5, command.Length - 6)], macros, triggers, ref floatStack, ref registryStack, ref stringStack, ref floatVariables, ref stringVariables, ref constants, ref linearFunctions, consoleMode);
                     continue;
                 }
                 Console.WriteLine("{macro:" + command.Substring(5, command.Length - 6) + "} not found");
