@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 public static class ConstantsParser
@@ -21,8 +22,8 @@ public static class ConstantsParser
             {
                 float result;
                 // An unparsable value is stored as zero because TryParse leaves zero on failure;
-                // parsing uses the current culture.
-                float.TryParse(strArray[index + 2], out result);
+                // parsing uses the invariant culture, so the dot is the decimal separator.
+                float.TryParse(strArray[index + 2], CultureInfo.InvariantCulture, out result);
                 constants.Set(strArray[index + 1], result);
                 // Skips the name and value lines so they are not tested as markers.
                 index += 2;
@@ -71,14 +72,14 @@ public static class ConstantsParser
                 if (!isStart)
                 {
                     // Malformed numbers throw here, unlike constants which fall back to zero.
-                    linearFunction.linearFunctions[key].Add(new LinearFunction(num1, num2, float.Parse(strArray[index + 1]), float.Parse(strArray[index + 2])));
-                    num1 = float.Parse(strArray[index + 1]);
-                    num2 = float.Parse(strArray[index + 2]);
+                    linearFunction.linearFunctions[key].Add(new LinearFunction(num1, num2, float.Parse(strArray[index + 1], CultureInfo.InvariantCulture), float.Parse(strArray[index + 2], CultureInfo.InvariantCulture)));
+                    num1 = float.Parse(strArray[index + 1], CultureInfo.InvariantCulture);
+                    num2 = float.Parse(strArray[index + 2], CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    num1 = float.Parse(strArray[index + 1]);
-                    num2 = float.Parse(strArray[index + 2]);
+                    num1 = float.Parse(strArray[index + 1], CultureInfo.InvariantCulture);
+                    num2 = float.Parse(strArray[index + 2], CultureInfo.InvariantCulture);
                     isStart = false;
                 }
             }

@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace OMSIScriptConsole.Tests;
 
 /// <summary>
@@ -82,10 +84,13 @@ public class ScriptRuleTests
 	public void ConstantFileReadsConstantsAndClampedCurves()
 	{
 		string file = Path.GetTempFileName();
-		File.WriteAllLines(file, ["[const]", "a", "2.5", "[const]", "b", "x", "[newcurve]", "c", "[pnt]", "0", "1", "[pnt]", "2", "5"]);
+		File.WriteAllLines(file, ["[const]", "a", "2.5", "[const]", "b", "x", "[newcurve]", "c", "[pnt]", "0", "1", "[pnt]", "2", "5.0"]);
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 
 		Constants constants = ConstantsParser.ParseConstants(file);
 		LinearFunction curves = ConstantsParser.ParseFunctions(file);
+		CultureInfo.CurrentCulture = culture;
 
 		Assert.Equal(2.5f, constants.Get("a"));
 		Assert.Equal(0f, constants.Get("b"));
