@@ -267,11 +267,11 @@ public static class OMSIScriptConsole
 			if (lines[0].Contains("{if}"))
 			{
 				// Keeps reading until a line with "{endif}", so a multi-line block is parsed as
-				// one unit.
+				// one unit; the end of input closes the block.
 				while (!lines[^1].Contains("{endif}"))
 				{
 					Console.Write(">> ");
-					lines.Add(Console.ReadLine());
+					lines.Add(Console.ReadLine() ?? "{endif}");
 					continue;
 				}
 			}
@@ -282,7 +282,7 @@ public static class OMSIScriptConsole
 				while (!lines[^1].Contains("{end}"))
 				{
 					Console.Write(">> ");
-					lines.Add(Console.ReadLine());
+					lines.Add(Console.ReadLine() ?? "{end}");
 					continue;
 				}
 			}
