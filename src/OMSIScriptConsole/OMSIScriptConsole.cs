@@ -35,14 +35,15 @@ public static class OMSIScriptConsole
 			{
 				// lines[0][4..] drops "run " and keeps quotes and any trailing "\cla" for
 				// LoadScript to handle.
-				LoadScript(lines[0][4..]);
-				Console.WriteLine("Running script:");
-				_console.Frame();
+				if (LoadScript(lines[0][4..]))
+				{
+					Console.WriteLine("Running script:");
+					_console.Frame();
+				}
 			}
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("load "))
 			{
-				LoadScript(lines[0][5..]);
-				Console.WriteLine("Script loaded.");
+				if (LoadScript(lines[0][5..])) Console.WriteLine("Script loaded.");
 			}
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("runMore "))
 			{
@@ -166,17 +167,17 @@ public static class OMSIScriptConsole
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("loadConstFile "))
 			{
 				AddNewConstants(lines[0][14..].Replace("\"", ""));
-				Console.WriteLine("Constants file loaded!");
+				Console.WriteLine(File.Exists(lines[0][14..].Replace("\"", "")) ? "Constants file loaded!" : "File does not exist.");
 			}
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("loadVarList "))
 			{
 				AddNewFloatVariables(lines[0][12..].Replace("\"", ""));
-				Console.WriteLine("Float variable name list file loaded!");
+				Console.WriteLine(File.Exists(lines[0][12..].Replace("\"", "")) ? "Float variable name list file loaded!" : "File does not exist.");
 			}
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("loadStringVarList "))
 			{
 				AddNewStringVariables(lines[0][18..].Replace("\"", ""));
-				Console.WriteLine("String variable name list file loaded!");
+				Console.WriteLine(File.Exists(lines[0][18..].Replace("\"", "")) ? "String variable name list file loaded!" : "File does not exist.");
 			}
 			else if (lines[0] == "debugConst")
 			{
@@ -365,7 +366,7 @@ public static class OMSIScriptConsole
 		SetHeading("All stacks, variables, constants, macros and triggers cleared.");
 	}
 
-	private static void LoadScript(string line)
+	private static bool LoadScript(string line)
 	{
 		// " \cla" is stripped so the files beside the script are found from its path alone.
 		bool clearAll = line.EndsWith("\\cla");
@@ -416,6 +417,8 @@ public static class OMSIScriptConsole
 				}
 			}
 		}
+		else Console.WriteLine("File does not exist.");
+		return newlyParsedOmsiScript is not null;
 	}
 
 	/// <summary>

@@ -66,9 +66,9 @@ public class ConsoleJobTests
 	[Fact]
 	public void LoadReadsFilesBesideScriptAndLoopRunsInitThenFrames()
 	{
-		string output = Type($"load {WriteBus()}", "loop 2", "debugVar");
+		string output = Type("load missing.osc", $"load {WriteBus()}", "loop 2", "debugVar");
 
-		Assert.Contains("Script loaded.", output);
+		Assert.Contains("File does not exist.\n>  Script loaded.", output.ReplaceLineEndings("\n"));
 		Assert.Contains("speed = 7;", output);
 		Assert.Contains("cy = 14;", output);
 		Assert.Contains("doubled = 28;", output);
@@ -104,10 +104,11 @@ public class ConsoleJobTests
 	{
 		string folder = Path.GetDirectoryName(WriteBus())!;
 
-		string output = Type($"loadVarList {folder}/bus_varlist.txt", $"loadStringVarList {folder}/bus_stringvarlist.txt", "debugVar");
+		string output = Type($"loadVarList {folder}/bus_varlist.txt", $"loadStringVarList {folder}/bus_stringvarlist.txt", "debugVar", "loadVarList missing.txt");
 
 		Assert.Contains("Debug of float variables: door = 0;", output);
 		Assert.Contains("Debug of string variables: greet = \"\";", output);
+		Assert.EndsWith("File does not exist.\n>  ", output.ReplaceLineEndings("\n"));
 	}
 
 	[Fact]
@@ -125,11 +126,12 @@ public class ConsoleJobTests
 	{
 		string folder = Path.GetDirectoryName(WriteBus())!;
 
-		string output = Type($"loadConstFile {folder}/bus_constfile.txt", "debugConst", "debugFunc", "(C.L.maxspeed) 15 (F.L.curve) %stackdump%");
+		string output = Type($"loadConstFile {folder}/bus_constfile.txt", "debugConst", "debugFunc", "(C.L.maxspeed) 15 (F.L.curve) %stackdump%", "loadConstFile missing.txt");
 
 		Assert.Contains("Debug of constants: maxspeed = 60;", output);
 		Assert.Contains("\t10 - 20; m: 1; b: 10;", output);
 		Assert.Contains("25; 60; 0; ", output);
+		Assert.EndsWith("File does not exist.\n>  ", output.ReplaceLineEndings("\n"));
 	}
 
 	[Fact]
