@@ -7,9 +7,9 @@ using System.Text.RegularExpressions;
 /// </summary>
 public class ScriptExecuter
 {
-    public static readonly string[] entryPoints = new string[2] { "{init}", "{frame}" };
+    public static readonly string[] entryPoints = { "{init}", "{frame}" };
 
-    public static readonly string[] ifConditions = new string[3] { "{if}", "{else}", "{endif}" };
+    public static readonly string[] ifConditions = { "{if}", "{else}", "{endif}" };
 
     private ScriptEntryPoint entryPoint = ScriptEntryPoint.none;
 
@@ -54,11 +54,11 @@ public class ScriptExecuter
                     // popped.
                     if (ifResultStack.Contains(false) || floatStack.Pop() == 0f)
                     {
-                        ifResultStack.Add(item: false);
+                        ifResultStack.Add(false);
                     }
                     else
                     {
-                        ifResultStack.Add(item: true);
+                        ifResultStack.Add(true);
                     }
                     continue;
                 case "{else}":
@@ -311,10 +311,10 @@ public class ScriptExecuter
                     floatStack.Push((float)Math.Atan(floatStack.Pop()));
                     continue;
                 case "min":
-                    floatStack.Push((float)Math.Min(floatStack.Pop(1), floatStack.Pop()));
+                    floatStack.Push(Math.Min(floatStack.Pop(1), floatStack.Pop()));
                     continue;
                 case "max":
-                    floatStack.Push((float)Math.Max(floatStack.Pop(1), floatStack.Pop()));
+                    floatStack.Push(Math.Max(floatStack.Pop(1), floatStack.Pop()));
                     continue;
                 case "exp":
                     floatStack.Push((float)Math.Exp(floatStack.Pop()));
@@ -343,8 +343,7 @@ public class ScriptExecuter
                     floatStack.Pop(1);
                     continue;
                 case "pi":
-                    // This is the float nearest to pi.
-                    floatStack.Push(3.1415927f);
+                    floatStack.Push(MathF.PI);
                     continue;
                 case "random":
                     {
