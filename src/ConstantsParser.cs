@@ -14,17 +14,16 @@ public static class ConstantsParser
 
         if (!File.Exists(filePath))
             return null;
-        string[] strArray = File.ReadAllLines(filePath);
-        for (int index = 0; index < strArray.Length; ++index)
+        string[] lines = File.ReadAllLines(filePath);
+        for (int index = 0; index < lines.Length; ++index)
         {
             // A "[const]" on the last line reads past the array and throws.
-            if (strArray[index] == "[const]" && !string.IsNullOrEmpty(strArray[index + 1]))
+            if (lines[index] == "[const]" && !string.IsNullOrEmpty(lines[index + 1]))
             {
-                float result;
                 // An unparsable value is stored as zero because TryParse leaves zero on failure;
                 // parsing uses the invariant culture, so the dot is the decimal separator.
-                float.TryParse(strArray[index + 2], CultureInfo.InvariantCulture, out result);
-                constants.Set(strArray[index + 1], result);
+                float.TryParse(lines[index + 2], CultureInfo.InvariantCulture, out float result);
+                constants.Set(lines[index + 1], result);
                 // Skips the name and value lines so they are not tested as markers.
                 index += 2;
             }
@@ -39,10 +38,10 @@ public static class ConstantsParser
     public static LinearFunction ParseFunctions(string filePath)
     {
         LinearFunction linearFunction = new LinearFunction();
-        string[] strArray;
+        string[] lines;
         if (File.Exists(filePath))
         {
-            strArray = File.ReadAllLines(filePath);
+            lines = File.ReadAllLines(filePath);
         }
         else
         {
@@ -50,36 +49,36 @@ public static class ConstantsParser
         }
         string key = string.Empty;
         bool isStart = false;
-        float num1 = 0.0f;
-        float num2 = 0.0f;
-        for (int index = 0; index < strArray.Length; ++index)
+        float previousX = 0.0f;
+        float previousY = 0.0f;
+        for (int index = 0; index < lines.Length; ++index)
         {
-            if (strArray[index] == "[newcurve]")
+            if (lines[index] == "[newcurve]")
             {
-                num1 = 0.0f;
-                num2 = 0.0f;
+                previousX = 0.0f;
+                previousY = 0.0f;
                 isStart = true;
                 // A repeated curve name appends to the existing segment list rather than starting
                 // over.
-                key = strArray[index + 1];
+                key = lines[index + 1];
                 if (!linearFunction.linearFunctions.ContainsKey(key))
                     linearFunction.linearFunctions.Add(key, new List<LinearFunction>());
                 ++index;
             }
-            else if (!string.IsNullOrEmpty(key) && strArray[index] == "[pnt]")
+            else if (!string.IsNullOrEmpty(key) && lines[index] == "[pnt]")
             {
                 // The first point only sets the start, so a curve with one point has no segments.
                 if (!isStart)
                 {
                     // Malformed numbers throw here, unlike constants which fall back to zero.
-                    linearFunction.linearFunctions[key].Add(new LinearFunction(num1, num2, float.Parse(strArray[index + 1], CultureInfo.InvariantCulture), float.Parse(strArray[index + 2], CultureInfo.InvariantCulture)));
-                    num1 = float.Parse(strArray[index + 1], CultureInfo.InvariantCulture);
-                    num2 = float.Parse(strArray[index + 2], CultureInfo.InvariantCulture);
+                    linearFunction.linearFunctions[key].Add(new LinearFunction(previousX, previousY, float.Parse(lines[index + 1], CultureInfo.InvariantCulture), float.Parse(lines[index + 2], CultureInfo.InvariantCulture)));
+                    previousX = float.Parse(lines[index + 1], CultureInfo.InvariantCulture);
+                    previousY = float.Parse(lines[index + 2], CultureInfo.InvariantCulture);
                 }
                 else
                 {
-                    num1 = float.Parse(strArray[index + 1], CultureInfo.InvariantCulture);
-                    num2 = float.Parse(strArray[index + 2], CultureInfo.InvariantCulture);
+                    previousX = float.Parse(lines[index + 1], CultureInfo.InvariantCulture);
+                    previousY = float.Parse(lines[index + 2], CultureInfo.InvariantCulture);
                     isStart = false;
                 }
             }
