@@ -52,11 +52,11 @@ public class LinearFunction
 
     public void Debug()
     {
-        foreach (KeyValuePair<string, List<LinearFunction>> linearFunction in this.linearFunctions)
+        foreach (KeyValuePair<string, List<LinearFunction>> curve in this.linearFunctions)
         {
-            Console.WriteLine("Function " + linearFunction.Key + ":");
-            foreach (LinearFunction linearFunction1 in linearFunction.Value)
-                Console.WriteLine($"\t{linearFunction1.xStart} - {linearFunction1.xEnd}; m: {linearFunction1.m}; b: {linearFunction1.b};");
+            Console.WriteLine("Function " + curve.Key + ":");
+            foreach (LinearFunction segment in curve.Value)
+                Console.WriteLine($"\t{segment.xStart} - {segment.xEnd}; m: {segment.m}; b: {segment.b};");
         }
     }
 }
