@@ -18,8 +18,8 @@ public class FloatStack
 
     public void Push(int index, float item)
     {
-        for (int index1 = 6; index1 > index - 1; --index1)
-            this.stack[index1 + 1] = this.stack[index1];
+        for (int slot = 6; slot > index - 1; --slot)
+            this.stack[slot + 1] = this.stack[slot];
         this.stack[index] = item;
     }
 
@@ -28,8 +28,8 @@ public class FloatStack
     public float Pop(int index)
     {
         float num = this.stack[index];
-        for (int index1 = index; index1 < 7; ++index1)
-            this.stack[index1] = this.stack[index1 + 1];
+        for (int slot = index; slot < 7; ++slot)
+            this.stack[slot] = this.stack[slot + 1];
         // Popping an empty stack yields zero rather than an error.
         this.stack[7] = 0.0f;
         return num;

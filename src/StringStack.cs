@@ -40,8 +40,8 @@ public class StringStack
     {
         // Shifts slots index..6 down by one, discarding slot 7; index must be 0 to 7 or the array
         // index throws.
-        for (int index1 = 6; index1 > index - 1; --index1)
-            this.stack[index1 + 1] = this.stack[index1];
+        for (int slot = 6; slot > index - 1; --slot)
+            this.stack[slot + 1] = this.stack[slot];
         this.stack[index] = item;
     }
 
@@ -50,8 +50,8 @@ public class StringStack
     public string Pop(int index)
     {
         string str = this.stack[index];
-        for (int index1 = index; index1 < 7; ++index1)
-            this.stack[index1] = this.stack[index1 + 1];
+        for (int slot = index; slot < 7; ++slot)
+            this.stack[slot] = this.stack[slot + 1];
         // The vacated bottom slot becomes empty, so popping an empty stack returns an empty
         // string.
         this.stack[7] = string.Empty;
