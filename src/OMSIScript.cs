@@ -20,15 +20,13 @@ public class OMSIScript
 
     public void Init()
     {
-        ScriptExecuter scriptExecuter = new ScriptExecuter();
         // The state fields are passed by ref, so the executer may replace any of them and the new
         // object stays on this script.
-        scriptExecuter.Execute(this.init, this.macros, this.triggers, ref this.floatStack, ref this.registryStack, ref this.stringStack, ref this.floatVariables, ref this.stringVariables, ref this.constants, ref this.linearFunctions, true);
+        new ScriptExecuter().Execute(this.init, this.macros, this.triggers, ref this.floatStack, ref this.registryStack, ref this.stringStack, ref this.floatVariables, ref this.stringVariables, ref this.constants, ref this.linearFunctions, true);
     }
 
     public void Frame()
     {
-        ScriptExecuter scriptExecuter = new ScriptExecuter();
-        scriptExecuter.Execute(this.frame, this.macros, this.triggers, ref this.floatStack, ref this.registryStack, ref this.stringStack, ref this.floatVariables, ref this.stringVariables, ref this.constants, ref this.linearFunctions, true);
+        new ScriptExecuter().Execute(this.frame, this.macros, this.triggers, ref this.floatStack, ref this.registryStack, ref this.stringStack, ref this.floatVariables, ref this.stringVariables, ref this.constants, ref this.linearFunctions, true);
     }
 }
