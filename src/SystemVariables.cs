@@ -62,23 +62,23 @@ public class SystemVariables
         },
         {
             "Time",
-            (float)(DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second)
+            DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second
         },
         {
             "Day",
-            (float)DateTime.Today.Day
+            DateTime.Today.Day
         },
         {
             "Month",
-            (float)DateTime.Today.Month
+            DateTime.Today.Month
         },
         {
             "Year",
-            (float)DateTime.Today.Year
+            DateTime.Today.Year
         },
         {
             "DayOfYear",
-            (float)DateTime.Today.DayOfYear
+            DateTime.Today.DayOfYear
         },
         {
             "mouse_x",
@@ -163,11 +163,11 @@ public class SystemVariables
     /// </summary>
     public void SetRealData()
     {
-        this.variables["Time"] = (float)(DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second);
-        this.variables["Day"] = (float)DateTime.Today.Day;
-        this.variables["Month"] = (float)DateTime.Today.Month;
-        this.variables["Year"] = (float)DateTime.Today.Year;
-        this.variables["DayOfYear"] = (float)DateTime.Today.DayOfYear;
+        this.variables["Time"] = DateTime.Now.Hour * 3600 + DateTime.Now.Minute * 60 + DateTime.Now.Second;
+        this.variables["Day"] = DateTime.Today.Day;
+        this.variables["Month"] = DateTime.Today.Month;
+        this.variables["Year"] = DateTime.Today.Year;
+        this.variables["DayOfYear"] = DateTime.Today.DayOfYear;
     }
 
     public void Debug()
