@@ -29,7 +29,7 @@ public static class OMSIScriptConsole
 				SetHeading(string.Empty);
 			else if (lines[0] == "cla")
 				ClearAll();
-			else if (lines[0] == @"help")
+			else if (lines[0] == "help")
 				DisplayHelp();
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("run "))
 			{
@@ -48,7 +48,7 @@ public static class OMSIScriptConsole
 			else if (lines[0].Split(" ").Length > 1 && lines[0].StartsWith("runMore "))
 			{
 				// Skips "runMore " (8 chars).
-				string filePath = lines[0][8..^0].Replace("\"", "");
+				string filePath = lines[0][8..].Replace("\"", "");
 				if (File.Exists(filePath))
 				{
 					string[] files = File.ReadAllLines(filePath);
@@ -105,24 +105,24 @@ public static class OMSIScriptConsole
 							{
 								// All script files of one section are concatenated and parsed as
 								// one script.
-								List<string> lst = new();
+								List<string> scriptLines = new();
 								i += 2;
 								for (int j = 0; j < int.Parse(files[i - 1]); j++)
 								{
 									string oscPath = Path.Combine(Path.GetDirectoryName(filePath), files[i + j]);
 									if (File.Exists(oscPath))
 									{
-										foreach (string cmd in File.ReadAllLines(oscPath))
+										foreach (string scriptLine in File.ReadAllLines(oscPath))
 										{
-											lst.Add(cmd);
+											scriptLines.Add(scriptLine);
 										}
 									}
 								}
-								OMSIScript r = Parse(lst.ToArray());
-								_console.init = r.init;
-								_console.frame = r.frame;
-								_console.macros = r.macros;
-								_console.triggers = r.triggers;
+								OMSIScript parsed = Parse(scriptLines.ToArray());
+								_console.init = parsed.init;
+								_console.frame = parsed.frame;
+								_console.macros = parsed.macros;
+								_console.triggers = parsed.triggers;
 							}
 						}
 						else if (files[i] == "[constfile]")
@@ -192,17 +192,17 @@ public static class OMSIScriptConsole
 			else if (lines[0] == "debugMacro")
 			{
 				Console.WriteLine("Macros:");
-				foreach (var v in _console.macros)
+				foreach (var macro in _console.macros)
 				{
-					Console.WriteLine($"Debug of macros: {v.Key};");
+					Console.WriteLine($"Debug of macros: {macro.Key};");
 				}
 			}
 			else if (lines[0] == "debugTrigger")
 			{
 				Console.WriteLine("Triggers:");
-				foreach (var v in _console.triggers)
+				foreach (var trigger in _console.triggers)
 				{
-					Console.WriteLine($"Debug of triggers: {v.Key};");
+					Console.WriteLine($"Debug of triggers: {trigger.Key};");
 				}
 			}
 			else if (lines[0].StartsWith("runTrigger "))
@@ -229,10 +229,10 @@ public static class OMSIScriptConsole
 			{
 				// Any other input is parsed as script text; init and frame are replaced, macros
 				// and triggers are merged by name with new bodies winning.
-				OMSIScript console = Parse(lines.ToArray());
-				_console.init = console.init;
-				_console.frame = console.frame;
-				foreach (KeyValuePair<string, List<string>> item in console.macros)
+				OMSIScript parsed = Parse(lines.ToArray());
+				_console.init = parsed.init;
+				_console.frame = parsed.frame;
+				foreach (KeyValuePair<string, List<string>> item in parsed.macros)
 				{
 					if (!_console.macros.ContainsKey(item.Key))
 					{
@@ -243,7 +243,7 @@ public static class OMSIScriptConsole
 						_console.macros[item.Key] = item.Value;
 					}
 				}
-				foreach (KeyValuePair<string, List<string>> item in console.triggers)
+				foreach (KeyValuePair<string, List<string>> item in parsed.triggers)
 				{
 					if (!_console.triggers.ContainsKey(item.Key))
 					{
@@ -273,7 +273,6 @@ public static class OMSIScriptConsole
 				{
 					Console.Write(">> ");
 					lines.Add(Console.ReadLine() ?? "{endif}");
-					continue;
 				}
 			}
 
@@ -284,7 +283,6 @@ public static class OMSIScriptConsole
 				{
 					Console.Write(">> ");
 					lines.Add(Console.ReadLine() ?? "{end}");
-					continue;
 				}
 			}
 		}
@@ -457,12 +455,12 @@ public static class OMSIScriptConsole
 	private static void AddNewConstants(Constants? newConstants, LinearFunction? linearFunctions)
 	{
 		if (newConstants is not null)
-			foreach (var v in newConstants.constants) _console.constants.Set(v.Key, v.Value);
+			foreach (var constant in newConstants.constants) _console.constants.Set(constant.Key, constant.Value);
 
 		if (linearFunctions is not null)
-			foreach (var lin in linearFunctions.linearFunctions)
-				if (_console.linearFunctions.linearFunctions.ContainsKey(lin.Key)) _console.linearFunctions.linearFunctions[lin.Key] = lin.Value;
-				else _console.linearFunctions.linearFunctions.Add(lin.Key, lin.Value);
+			foreach (var curve in linearFunctions.linearFunctions)
+				if (_console.linearFunctions.linearFunctions.ContainsKey(curve.Key)) _console.linearFunctions.linearFunctions[curve.Key] = curve.Value;
+				else _console.linearFunctions.linearFunctions.Add(curve.Key, curve.Value);
 	}
 
 	private static void AddNewConstants(string filePath) => AddNewConstants(ConstantsParser.ParseConstants(filePath), ConstantsParser.ParseFunctions(filePath));
