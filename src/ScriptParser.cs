@@ -18,13 +18,12 @@ public static class ScriptParser
         string[] lines;
         if (parseFromFile)
         {
-            string path = filePath;
-            if (!File.Exists(path))
+            if (!File.Exists(filePath))
             {
                 // A missing file gives null, not an empty script.
                 return null;
             }
-            lines = File.ReadAllLines(path);
+            lines = File.ReadAllLines(filePath);
         }
         else
         {
@@ -49,8 +48,8 @@ public static class ScriptParser
         // multi-character operators instead form tokens through the default branch.
         List<string> validOperators = new List<string>
         {
-            "$", "$", "||", "!", "",
-            "<", ">", "<=", ">=", "$.+", "", "sin", "arcsin", "arctan", "min",
+            "$", "||", "!",
+            "<", ">", "<=", ">=", "$.+", "sin", "arcsin", "arctan", "min",
             "max", "exp", "sqrt", "sqr", "sgn", "pi", "random", "trunc"
         };
         string currentLine = string.Empty;
@@ -65,7 +64,7 @@ public static class ScriptParser
                 currentLine = string.Empty;
             }
             // A line starting with an apostrophe is a comment.
-            if (!string.IsNullOrEmpty(line) && !(line[0].ToString() == "'"))
+            if (!string.IsNullOrEmpty(line) && line[0] != '\'')
             {
                 bool ignoreInside = false;
                 index = 0;
