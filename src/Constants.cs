@@ -32,9 +32,9 @@ public class Constants
 
     public void Debug()
     {
-        foreach (KeyValuePair<string, float> keyValuePair in constants)
+        foreach (KeyValuePair<string, float> constant in constants)
         {
-            Console.WriteLine($"Debug of constants: {keyValuePair.Key} = {keyValuePair.Value};");
+            Console.WriteLine($"Debug of constants: {constant.Key} = {constant.Value};");
         }
     }
 
